@@ -1,0 +1,10 @@
+namespace BravoTo.Core.Enums;
+
+public enum HealthStatus
+{
+    Excellent,
+    Good,
+    Fair,
+    NeedsAttention,
+    Critical
+}

@@ -1,0 +1,11 @@
+namespace BravoTo.Core.Enums;
+
+public enum IssueSeverity
+{
+    Info,
+    Low,
+    Medium,
+    Warning,
+    High,
+    Critical
+}

@@ -1,0 +1,8 @@
+namespace BravoTo.Core.Enums;
+
+public enum StartupImpact
+{
+    Low,
+    Medium,
+    High
+}

@@ -1,0 +1,6 @@
+namespace BravoTo.Core.Interfaces;
+
+public interface IAutoStartService
+{
+    Task<bool> SetEnabledAsync(bool enabled);
+}

@@ -1,0 +1,6 @@
+namespace BravoTo.Core.Interfaces;
+
+public interface IHeadlessMaintenanceService
+{
+    Task<string> RunHeadlessMaintenanceAsync();
+}

@@ -1,0 +1,7 @@
+using BravoTo.Core.Utilities;
+namespace BravoTo.Core.Interfaces;
+
+public interface IReportPdfService
+{
+    Task<string> GeneratePdfAsync(ReportContent content, string language, string directory);
+}

@@ -1,0 +1,10 @@
+namespace BravoTo.Core.Models;
+
+public enum ScheduledTaskState
+{
+    Ready,
+    Running,
+    Disabled,
+    Queued,
+    Unknown
+}
