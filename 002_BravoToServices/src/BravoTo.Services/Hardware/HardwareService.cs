@@ -1,0 +1,172 @@
+using System.Runtime.Versioning;
+using Microsoft.Win32;
+using BravoTo.Core.Interfaces;
+using BravoTo.Core.Models;
+using BravoTo.Core.Utilities;
+
+namespace BravoTo.Services.Hardware;
+
+/// <summary>
+/// Sürücüler (DriveInfo, Windows'ta WMI ile fiziksel diske eşlenir) ve donanım özellikleri (WMI, kayıt defteri).
+/// Bir sorgu başarısız olursa ya da Windows dışında alan "Unknown"/null kalır; sürücüler yine DriveInfo'dan gelir.
+/// </summary>
+public class HardwareService : IHardwareService
+{
+    public Task<List<StorageDeviceInfo>> GetStorageDevicesAsync()
+    {
+        return Task.Run(() =>
+        {
+            // Ana sürücü (Windows'ta C:\, Unix'te /) listede ilk sırada gelir.
+            string systemRoot = Path.GetPathRoot(Environment.SystemDirectory) is { Length: > 0 } root ? root : "/";
+            var devices = new List<StorageDeviceInfo>();
+            foreach (var drive in DriveInfo.GetDrives())
+            {
+                try
+                {
+                    if (drive.DriveType != DriveType.Fixed || !drive.IsReady) continue;
+                    long total = drive.TotalSize;
+                    long free = drive.TotalFreeSpace;
+                    devices.Add(new StorageDeviceInfo
+                    {
+                        DriveLetter = drive.Name,
+                        TotalSizeBytes = total,
+                        FreeSizeBytes = free,
+                        UsagePercent = total > 0 ? Math.Round((double)(total - free) / total * 100.0, 1) : 0
+                    });
+                }
+                catch (Exception ex)
+                {
+                    Logger.Warning($"Sürücü okunamadı ({drive.Name}): {ex.Message}");
+                }
+            }
+
+            if (OperatingSystem.IsWindows()) AttachPhysicalDisks(devices);
+            return devices
+                .OrderByDescending(d => string.Equals(d.DriveLetter, systemRoot, StringComparison.OrdinalIgnoreCase))
+                .ToList();
+        });
+    }
+
+    public async Task<HardwareSpecs> GetHardwareSpecsAsync()
+    {
+        var specs = OperatingSystem.IsWindows() ? await Task.Run(ReadWindowsSpecs) : new HardwareSpecs();
+        specs.Disks = await GetStorageDevicesAsync();
+        return specs;
+    }
+
+    [SupportedOSPlatform("windows")]
+    private static void AttachPhysicalDisks(List<StorageDeviceInfo> devices)
+    {
+        // Sürücü harfi → disk numarası (MSFT_Partition), disk numarası → fiziksel disk / SMART durumu.
+        var diskByLetter = StorageWmi.Query(StorageWmi.StorageScope, "SELECT DriveLetter, DiskNumber FROM MSFT_Partition")
+            .Where(p => StorageWmi.Number(p, "DriveLetter") is > 0)
+            .GroupBy(p => char.ToUpperInvariant((char)StorageWmi.Number(p, "DriveLetter")!.Value))
+            .ToDictionary(g => g.Key, g => StorageWmi.Text(g.First(), "DiskNumber") ?? string.Empty);
+        var physical = StorageWmi.GetPhysicalDisks().GroupBy(d => d.DeviceId).ToDictionary(g => g.Key, g => g.First());
+        var smartByIndex = StorageWmi.Query(@"root\CIMV2", "SELECT Index, Status FROM Win32_DiskDrive")
+            .GroupBy(d => StorageWmi.Text(d, "Index") ?? string.Empty)
+            .ToDictionary(g => g.Key, g => StorageWmi.Text(g.First(), "Status")?.Replace(" ", string.Empty));
+
+        foreach (var device in devices)
+        {
+            if (device.DriveLetter.Length == 0
+                || !diskByLetter.TryGetValue(char.ToUpperInvariant(device.DriveLetter[0]), out string? diskNumber))
+                continue;
+            if (physical.TryGetValue(diskNumber, out var disk))
+            {
+                device.Model = disk.Model;
+                device.DiskType = DriveHealthClassifier.MapMediaType(disk.MediaType);
+                device.HealthStatus = disk.HealthText;
+                device.TemperatureC = disk.TemperatureC;
+            }
+            if (smartByIndex.TryGetValue(diskNumber, out string? smart) && !string.IsNullOrEmpty(smart))
+                device.SmartStatus = smart;
+        }
+    }
+
+    [SupportedOSPlatform("windows")]
+    private static HardwareSpecs ReadWindowsSpecs()
+    {
+        const string cimv2 = @"root\CIMV2";
+        var specs = new HardwareSpecs();
+
+        if (StorageWmi.Query(cimv2, "SELECT Name, NumberOfCores, NumberOfLogicalProcessors, MaxClockSpeed FROM Win32_Processor").FirstOrDefault() is { } cpu)
+        {
+            specs.CpuName = StorageWmi.Text(cpu, "Name") ?? string.Empty;
+            specs.CpuCores = (int?)StorageWmi.Number(cpu, "NumberOfCores");
+            specs.CpuThreads = (int?)StorageWmi.Number(cpu, "NumberOfLogicalProcessors");
+            specs.CpuBaseClockGhz = StorageWmi.Number(cpu, "MaxClockSpeed") is long mhz and > 0 ? Math.Round(mhz / 1000.0, 2) : null;
+        }
+
+        if (StorageWmi.Query(cimv2, "SELECT Name, AdapterRAM FROM Win32_VideoController").FirstOrDefault() is { } gpu)
+        {
+            specs.GpuName = StorageWmi.Text(gpu, "Name") ?? string.Empty;
+            if (StorageWmi.Number(gpu, "AdapterRAM") is long vram and > 0) specs.GpuVramFormatted = SystemMetrics.FormatBytes(vram);
+        }
+
+        var modules = StorageWmi.Query(cimv2, "SELECT Speed FROM Win32_PhysicalMemory");
+        if (modules.Count > 0)
+        {
+            specs.RamModuleCount = modules.Count;
+            specs.RamSpeedMhz = modules.Select(m => (int?)StorageWmi.Number(m, "Speed")).Max();
+        }
+
+        if (StorageWmi.Query(cimv2, "SELECT TotalPhysicalMemory FROM Win32_ComputerSystem").FirstOrDefault() is { } system)
+            specs.TotalRamBytes = StorageWmi.Number(system, "TotalPhysicalMemory") ?? 0;
+
+        if (StorageWmi.Query(cimv2, "SELECT Manufacturer, Product FROM Win32_BaseBoard").FirstOrDefault() is { } board)
+        {
+            specs.MotherboardManufacturer = StorageWmi.Text(board, "Manufacturer") ?? string.Empty;
+            specs.MotherboardModel = StorageWmi.Text(board, "Product") ?? string.Empty;
+        }
+
+        if (StorageWmi.Query(cimv2, "SELECT SMBIOSBIOSVersion FROM Win32_BIOS").FirstOrDefault() is { } bios)
+            specs.BiosVersion = StorageWmi.Text(bios, "SMBIOSBIOSVersion") ?? string.Empty;
+
+        if (StorageWmi.Query(cimv2, "SELECT Caption, BuildNumber FROM Win32_OperatingSystem").FirstOrDefault() is { } os)
+        {
+            specs.WindowsVersion = StorageWmi.Text(os, "Caption") ?? string.Empty;
+            specs.WindowsBuild = StorageWmi.Text(os, "BuildNumber") ?? string.Empty;
+        }
+
+        specs.IsSecureBootEnabled = ReadSecureBoot();
+        specs.TpmStatus = ReadTpmStatus() ?? specs.TpmStatus;
+        return specs;
+    }
+
+    [SupportedOSPlatform("windows")]
+    private static bool? ReadSecureBoot()
+    {
+        try
+        {
+            using var key = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\SecureBoot\State");
+            return key?.GetValue("UEFISecureBootEnabled") is int value ? value == 1 : null;
+        }
+        catch (Exception ex)
+        {
+            Logger.Warning($"Secure Boot durumu okunamadı: {ex.Message}");
+            return null;
+        }
+    }
+
+    /// <summary>"Not detected", "TPM 2.0 Enabled/Disabled" ya da sorgu reddedilirse "TPM status unknown".</summary>
+    [SupportedOSPlatform("windows")]
+    private static string? ReadTpmStatus()
+    {
+        try
+        {
+            using var searcher = new System.Management.ManagementObjectSearcher(
+                @"root\CIMV2\Security\MicrosoftTpm", "SELECT SpecVersion, IsEnabled_InitialValue FROM Win32_Tpm");
+            var tpm = searcher.Get().Cast<System.Management.ManagementBaseObject>().FirstOrDefault();
+            if (tpm is null) return "Not detected";
+            string version = (StorageWmi.Text(tpm, "SpecVersion") ?? string.Empty).Split(',')[0].Trim();
+            string state = tpm["IsEnabled_InitialValue"] is true ? "Enabled" : "Disabled";
+            return version.Length > 0 ? $"TPM {version} {state}" : $"TPM {state}";
+        }
+        catch (Exception ex)
+        {
+            Logger.Warning($"TPM durumu okunamadı: {ex.Message}");
+            return "TPM status unknown";
+        }
+    }
+}

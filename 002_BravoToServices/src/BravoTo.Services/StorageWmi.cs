@@ -1,0 +1,84 @@
+using System.Management;
+using System.Runtime.Versioning;
+using BravoTo.Core.Utilities;
+
+namespace BravoTo.Services;
+
+/// <summary>Bir fiziksel diskin WMI (root\Microsoft\Windows\Storage) bilgileri.</summary>
+internal sealed record PhysicalDiskInfo(
+    string DeviceId,
+    string Model,
+    long? MediaType,
+    int? HealthCode,
+    long SizeBytes,
+    int? Wear,
+    double? TemperatureC)
+{
+    /// <summary>MSFT_PhysicalDisk.HealthStatus: 0 Healthy, 1 Warning, 2 Unhealthy, diğerleri Unknown.</summary>
+    public string HealthText => HealthCode switch
+    {
+        0 => "Healthy",
+        1 => "Warning",
+        2 => "Unhealthy",
+        _ => "Unknown"
+    };
+}
+
+/// <summary>HardwareService ve DeepDiagnosticsService'in paylaştığı WMI sorguları.</summary>
+[SupportedOSPlatform("windows")]
+internal static class StorageWmi
+{
+    public const string StorageScope = @"root\Microsoft\Windows\Storage";
+
+    /// <summary>WQL sorgusu; hata olursa (yetki, sınıf yok) boş liste döner ve günlüğe yazar.</summary>
+    public static List<ManagementBaseObject> Query(string scope, string wql)
+    {
+        try
+        {
+            using var searcher = new ManagementObjectSearcher(scope, wql);
+            return searcher.Get().Cast<ManagementBaseObject>().ToList();
+        }
+        catch (Exception ex)
+        {
+            Logger.Warning($"WMI sorgusu başarısız ({scope}: {wql}): {ex.Message}");
+            return new List<ManagementBaseObject>();
+        }
+    }
+
+    public static string? Text(ManagementBaseObject o, string property) => o[property]?.ToString()?.Trim();
+
+    public static long? Number(ManagementBaseObject o, string property)
+        => o[property] is { } v && long.TryParse(v.ToString(), out long n) ? n : null;
+
+    /// <summary>MSFT_PhysicalDisk ve her birinin MSFT_StorageReliabilityCounter'ı (aşınma, sıcaklık).</summary>
+    public static List<PhysicalDiskInfo> GetPhysicalDisks()
+    {
+        var disks = new List<PhysicalDiskInfo>();
+        foreach (var disk in Query(StorageScope, "SELECT * FROM MSFT_PhysicalDisk"))
+        {
+            int? wear = null;
+            double? temperature = null;
+            string? objectId = Text(disk, "ObjectId");
+            if (objectId != null)
+            {
+                var counter = Query(StorageScope,
+                    $"ASSOCIATORS OF {{MSFT_PhysicalDisk.ObjectId=\"{objectId.Replace("\\", "\\\\").Replace("\"", "\\\"")}\"}} WHERE ResultClass = MSFT_StorageReliabilityCounter")
+                    .FirstOrDefault();
+                if (counter != null)
+                {
+                    wear = (int?)Number(counter, "Wear");
+                    temperature = Number(counter, "Temperature") is long t and > 0 ? t : null;
+                }
+            }
+            disks.Add(new PhysicalDiskInfo(
+                Text(disk, "DeviceId") ?? string.Empty,
+                Text(disk, "FriendlyName") ?? "Unknown",
+                Number(disk, "MediaType"),
+                (int?)Number(disk, "HealthStatus"),
+                Number(disk, "Size") ?? 0,
+                wear,
+                temperature));
+        }
+        return disks;
+    }
+}
