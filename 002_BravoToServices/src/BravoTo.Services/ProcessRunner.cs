@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Globalization;
 using System.Text;
 
 namespace BravoTo.Services;
@@ -17,19 +18,28 @@ public sealed record ProcessRunResult(bool Started, int ExitCode, string Output)
 /// </summary>
 public static class ProcessRunner
 {
+    // Konsol araçları (schtasks, defrag, DISM, netstat) OEM kod sayfasıyla yazar (Türkçe Windows'ta 857).
+    static ProcessRunner() => Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+
     public static async Task<ProcessRunResult> RunAsync(
         string fileName,
         IEnumerable<string> arguments,
         IProgress<string>? progress = null,
-        CancellationToken cancellationToken = default)
+        CancellationToken cancellationToken = default,
+        Encoding? outputEncoding = null)
     {
+        var encoding = outputEncoding ?? (OperatingSystem.IsWindows()
+            ? Encoding.GetEncoding(CultureInfo.CurrentCulture.TextInfo.OEMCodePage)
+            : Encoding.UTF8);
         var startInfo = new ProcessStartInfo(fileName)
         {
             UseShellExecute = false,
             CreateNoWindow = true,
             WindowStyle = ProcessWindowStyle.Hidden,
             RedirectStandardOutput = true,
-            RedirectStandardError = true
+            RedirectStandardError = true,
+            StandardOutputEncoding = encoding,
+            StandardErrorEncoding = encoding
         };
         foreach (var argument in arguments) startInfo.ArgumentList.Add(argument);
 
@@ -67,4 +77,11 @@ public static class ProcessRunner
 
         lock (output) return new ProcessRunResult(true, process.ExitCode, output.ToString());
     }
+
+    /// <summary>Windows PowerShell betiği; çıktısı UTF-8 olarak okunur.</summary>
+    public static Task<ProcessRunResult> RunPowerShellAsync(string script)
+        => RunAsync("powershell.exe",
+            new[] { "-NoProfile", "-NonInteractive", "-ExecutionPolicy", "Bypass", "-Command",
+                "[Console]::OutputEncoding = [System.Text.Encoding]::UTF8; " + script },
+            outputEncoding: Encoding.UTF8);
 }

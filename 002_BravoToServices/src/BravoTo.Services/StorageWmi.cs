@@ -12,7 +12,8 @@ internal sealed record PhysicalDiskInfo(
     int? HealthCode,
     long SizeBytes,
     int? Wear,
-    double? TemperatureC)
+    double? TemperatureC,
+    string? SmartStatus)
 {
     /// <summary>MSFT_PhysicalDisk.HealthStatus: 0 Healthy, 1 Warning, 2 Unhealthy, diğerleri Unknown.</summary>
     public string HealthText => HealthCode switch
@@ -50,9 +51,15 @@ internal static class StorageWmi
     public static long? Number(ManagementBaseObject o, string property)
         => o[property] is { } v && long.TryParse(v.ToString(), out long n) ? n : null;
 
-    /// <summary>MSFT_PhysicalDisk ve her birinin MSFT_StorageReliabilityCounter'ı (aşınma, sıcaklık).</summary>
+    /// <summary>
+    /// MSFT_PhysicalDisk, her birinin MSFT_StorageReliabilityCounter'ı (aşınma, sıcaklık) ve aynı numaralı
+    /// Win32_DiskDrive'ın SMART durumu ("OK", "PredFail", "Degraded"...).
+    /// </summary>
     public static List<PhysicalDiskInfo> GetPhysicalDisks()
     {
+        var smartByIndex = Query(@"root\CIMV2", "SELECT Index, Status FROM Win32_DiskDrive")
+            .GroupBy(d => Text(d, "Index") ?? string.Empty)
+            .ToDictionary(g => g.Key, g => Text(g.First(), "Status")?.Replace(" ", string.Empty));
         var disks = new List<PhysicalDiskInfo>();
         foreach (var disk in Query(StorageScope, "SELECT * FROM MSFT_PhysicalDisk"))
         {
@@ -70,14 +77,16 @@ internal static class StorageWmi
                     temperature = Number(counter, "Temperature") is long t and > 0 ? t : null;
                 }
             }
+            string deviceId = Text(disk, "DeviceId") ?? string.Empty;
             disks.Add(new PhysicalDiskInfo(
-                Text(disk, "DeviceId") ?? string.Empty,
+                deviceId,
                 Text(disk, "FriendlyName") ?? "Unknown",
                 Number(disk, "MediaType"),
                 (int?)Number(disk, "HealthStatus"),
                 Number(disk, "Size") ?? 0,
                 wear,
-                temperature));
+                temperature,
+                smartByIndex.GetValueOrDefault(deviceId)));
         }
         return disks;
     }

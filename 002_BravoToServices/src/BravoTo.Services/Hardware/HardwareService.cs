@@ -63,24 +63,18 @@ public class HardwareService : IHardwareService
             .GroupBy(p => char.ToUpperInvariant((char)StorageWmi.Number(p, "DriveLetter")!.Value))
             .ToDictionary(g => g.Key, g => StorageWmi.Text(g.First(), "DiskNumber") ?? string.Empty);
         var physical = StorageWmi.GetPhysicalDisks().GroupBy(d => d.DeviceId).ToDictionary(g => g.Key, g => g.First());
-        var smartByIndex = StorageWmi.Query(@"root\CIMV2", "SELECT Index, Status FROM Win32_DiskDrive")
-            .GroupBy(d => StorageWmi.Text(d, "Index") ?? string.Empty)
-            .ToDictionary(g => g.Key, g => StorageWmi.Text(g.First(), "Status")?.Replace(" ", string.Empty));
 
         foreach (var device in devices)
         {
             if (device.DriveLetter.Length == 0
-                || !diskByLetter.TryGetValue(char.ToUpperInvariant(device.DriveLetter[0]), out string? diskNumber))
+                || !diskByLetter.TryGetValue(char.ToUpperInvariant(device.DriveLetter[0]), out string? diskNumber)
+                || !physical.TryGetValue(diskNumber, out var disk))
                 continue;
-            if (physical.TryGetValue(diskNumber, out var disk))
-            {
-                device.Model = disk.Model;
-                device.DiskType = DriveHealthClassifier.MapMediaType(disk.MediaType);
-                device.HealthStatus = disk.HealthText;
-                device.TemperatureC = disk.TemperatureC;
-            }
-            if (smartByIndex.TryGetValue(diskNumber, out string? smart) && !string.IsNullOrEmpty(smart))
-                device.SmartStatus = smart;
+            device.Model = disk.Model;
+            device.DiskType = DriveHealthClassifier.MapMediaType(disk.MediaType);
+            device.HealthStatus = disk.HealthText;
+            device.SmartStatus = disk.SmartStatus;
+            device.TemperatureC = disk.TemperatureC;
         }
     }
 
