@@ -291,7 +291,7 @@ public class MainViewModel : ViewModelBase
         {
             var s = HardwareSpecs.TpmStatus;
             if (s.Equals("Unknown", StringComparison.OrdinalIgnoreCase)) return L("Health_Unknown");
-            if (s.Equals("Not detected", StringComparison.OrdinalIgnoreCase)) return L("");
+            if (s.Equals("Not detected", StringComparison.OrdinalIgnoreCase)) return L("Hw_TpmNotDetected");
             return s.Replace("Enabled", L("DD_DefOn"), StringComparison.OrdinalIgnoreCase)
                     .Replace("Disabled", L("DD_DefOff"), StringComparison.OrdinalIgnoreCase)
                     .Replace("status unknown", L("Health_Unknown"), StringComparison.OrdinalIgnoreCase);
@@ -577,8 +577,8 @@ public class MainViewModel : ViewModelBase
             new() { Id = "act.Scan", Title = L("Dash_ScanBtn"), Category = catAction, GlyphKey = "NavIconScan", Hint = "Ctrl+K" },
             new() { Id = "act.WhySlow", Title = L("Dash_WhySlowBtn"), Category = catAction, GlyphKey = "NavIconWhySlow" },
             new() { Id = "act.FixAll", Title = L("Dash_QuickFixBtn"), Category = catAction, GlyphKey = "NavIconSparkle" },
-            new() { Id = "act.Cleanup", Title = L(""), Category = catAction, GlyphKey = "NavIconCleanup" },
-            new() { Id = "act.LargeFiles", Title = L(""), Category = catAction, GlyphKey = "NavIconStorage" },
+            new() { Id = "act.Cleanup", Title = L("Cln_CleanBtn"), Category = catAction, GlyphKey = "NavIconCleanup" },
+            new() { Id = "act.LargeFiles", Title = L("Lf_ScanBtn"), Category = catAction, GlyphKey = "NavIconStorage" },
             new() { Id = "act.Update", Title = L("Set_UpdateBtn"), Category = catAction, GlyphKey = "NavIconReports" },
             new() { Id = "act.Export", Title = L("Rp_ExportBtn"), Category = catAction, GlyphKey = "NavIconReports" },
             new() { Id = "act.Email", Title = L("Mail_Send"), Category = catAction, GlyphKey = "NavIconReports" },
@@ -1293,7 +1293,7 @@ public class MainViewModel : ViewModelBase
         SchedBusy = true;
         try
         {
-            var day = (DayOfWeek)((SchedDayIndex + 6) % 7);
+            var day = (DayOfWeek)((SchedDayIndex + 1) % 7);
             string dayName = DayNames[Math.Clamp(SchedDayIndex, 0, 6)];
             bool ok = await _schedulerService.RegisterWeeklyAsync(day, SchedHour);
             if (ok)
@@ -1704,7 +1704,7 @@ public class MainViewModel : ViewModelBase
             string desktop = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
             string pdfPath = await _reportPdfService.GeneratePdfAsync(content, _settingsService.Language, desktop);
 
-            PdfStatusText = string.Format(L("Rp_Pdf_Generated"), System.IO.Path.GetFileName(pdfPath));
+            PdfStatusText = string.Format(L("Rp_PdfOk"), System.IO.Path.GetFileName(pdfPath));
             ActionMessage = L("Act_ReportSaved") + " " + System.IO.Path.GetFileName(pdfPath);
             LogNotification(L("Feed_ReportTitle"), System.IO.Path.GetFileName(pdfPath));
 
@@ -1713,7 +1713,7 @@ public class MainViewModel : ViewModelBase
         catch (Exception ex)
         {
             Logger.Error("GeneratePdfReport failed", ex);
-            PdfStatusText = L("Rp_Pdf_Failed");
+            PdfStatusText = L("Rp_PdfFail");
         }
         finally
         {
