@@ -9,5 +9,4 @@ public sealed class DriveHealthInfo
     /// <summary>DriveHealthClassifier seviyesi: "healthy", "degraded", "critical" veya "unknown".</summary>
     public string Level { get; set; } = "unknown";
     public string MessageKey { get; set; } = "Health_Unknown";
-    public string SizeFormatted => SystemMetrics.FormatBytes(SizeBytes);
 }
