@@ -63,4 +63,15 @@ public class CoreClassifierTests
         Assert.Equal(4, Median.Of(new double[] { 6, 2, 3, 5 }));
         Assert.Null(Median.Of(Array.Empty<double>()));
     }
+
+    [Fact]
+    public void CpuUsageMath_CombinesCounterWordsAndGuardsBadDeltas()
+    {
+        Assert.Equal((1L << 32) | 0xFFFFFFFFL, CpuUsageMath.TicksToLong(uint.MaxValue, 1));
+        Assert.Equal(75, CpuUsageMath.UsagePercent(100, 1000, 125, 1100));
+        Assert.Equal(0, CpuUsageMath.UsagePercent(100, 1000, 150, 1000));
+        Assert.Equal(0, CpuUsageMath.UsagePercent(100, 1000, 90, 1100));
+        // idle 10→20, kernel 30→60, user 0→10: 10 boşta / 40 toplam → %75
+        Assert.Equal(75, CpuUsageMath.UsagePercent(10, 0, 30, 0, 0, 0, 20, 0, 60, 0, 10, 0));
+    }
 }

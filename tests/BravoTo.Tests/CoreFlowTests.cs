@@ -65,4 +65,19 @@ public class CoreFlowTests
         Assert.Equal(new[] { "#10B981", "#06B6D4", "#06B6D4", "#F59E0B", "#F59E0B", "#F97316", "#F97316", "#EF4444" }, colors);
         Assert.Equal("Kritik (Critical)", new PCHealthScore { OverallScore = 0 }.StatusText);
     }
+
+    [Fact]
+    public void LogHelpers_RingBufferDailyFileAndMaintenanceLine()
+    {
+        var buffer = new LogBuffer(2);
+        buffer.Add("a"); buffer.Add("b"); buffer.Add("c");
+        Assert.Equal(new[] { "b", "c" }, buffer.ToList());
+        Assert.Throws<ArgumentOutOfRangeException>(() => new LogBuffer(0));
+
+        Assert.Equal(Path.Combine("logs", "quadarel_doctor_20261210.log"), LogPath.GetDailyLogPath("logs", new DateTime(2026, 12, 10, 23, 59, 0)));
+        var when = new DateTime(2026, 12, 10, 3, 0, 0);
+        Assert.Equal("2026-12-10 03:00:00 maintenance complete: 4 item(s), 3 MB freed - Temp",
+            MaintenanceLogFormat.BuildLogLine(when, 3L * 1024 * 1024 + 1000, 4, " Temp "));
+        Assert.Equal("2026-12-10 03:00:00 maintenance complete: 0 item(s), 0 MB freed", MaintenanceLogFormat.BuildLogLine(when, 0, 0, null));
+    }
 }
