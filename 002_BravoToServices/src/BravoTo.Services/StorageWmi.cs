@@ -65,17 +65,10 @@ internal static class StorageWmi
         {
             int? wear = null;
             double? temperature = null;
-            string? objectId = Text(disk, "ObjectId");
-            if (objectId != null)
+            if (ReliabilityCounter(disk) is { } counter)
             {
-                var counter = Query(StorageScope,
-                    $"ASSOCIATORS OF {{MSFT_PhysicalDisk.ObjectId=\"{objectId.Replace("\\", "\\\\").Replace("\"", "\\\"")}\"}} WHERE ResultClass = MSFT_StorageReliabilityCounter")
-                    .FirstOrDefault();
-                if (counter != null)
-                {
-                    wear = (int?)Number(counter, "Wear");
-                    temperature = Number(counter, "Temperature") is long t and > 0 ? t : null;
-                }
+                wear = (int?)Number(counter, "Wear");
+                temperature = Number(counter, "Temperature") is long t and > 0 ? t : null;
             }
             string deviceId = Text(disk, "DeviceId") ?? string.Empty;
             disks.Add(new PhysicalDiskInfo(
@@ -89,5 +82,19 @@ internal static class StorageWmi
                 smartByIndex.GetValueOrDefault(deviceId)));
         }
         return disks;
+    }
+
+    private static ManagementBaseObject? ReliabilityCounter(ManagementBaseObject disk)
+    {
+        try
+        {
+            return (disk as ManagementObject)?.GetRelated("MSFT_StorageReliabilityCounter")
+                .Cast<ManagementBaseObject>().FirstOrDefault();
+        }
+        catch (Exception ex)
+        {
+            Logger.Warning($"Disk güvenilirlik sayacı okunamadı: {ex.Message}");
+            return null;
+        }
     }
 }

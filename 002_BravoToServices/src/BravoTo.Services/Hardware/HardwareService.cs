@@ -59,8 +59,8 @@ public class HardwareService : IHardwareService
     {
         // Sürücü harfi → disk numarası (MSFT_Partition), disk numarası → fiziksel disk / SMART durumu.
         var diskByLetter = StorageWmi.Query(StorageWmi.StorageScope, "SELECT DriveLetter, DiskNumber FROM MSFT_Partition")
-            .Where(p => StorageWmi.Number(p, "DriveLetter") is > 0)
-            .GroupBy(p => char.ToUpperInvariant((char)StorageWmi.Number(p, "DriveLetter")!.Value))
+            .Where(p => p["DriveLetter"] is char letter && char.IsLetter(letter))
+            .GroupBy(p => char.ToUpperInvariant((char)p["DriveLetter"]))
             .ToDictionary(g => g.Key, g => StorageWmi.Text(g.First(), "DiskNumber") ?? string.Empty);
         var physical = StorageWmi.GetPhysicalDisks().GroupBy(d => d.DeviceId).ToDictionary(g => g.Key, g => g.First());
 
