@@ -18,27 +18,13 @@ public class HardwareService : IHardwareService
         {
             // Ana sürücü (Windows'ta C:\, Unix'te /) listede ilk sırada gelir.
             string systemRoot = Path.GetPathRoot(Environment.SystemDirectory) is { Length: > 0 } root ? root : "/";
-            var devices = new List<StorageDeviceInfo>();
-            foreach (var drive in DriveInfo.GetDrives())
+            var devices = FixedDrives.Read().Select(d => new StorageDeviceInfo
             {
-                try
-                {
-                    if (drive.DriveType != DriveType.Fixed || !drive.IsReady) continue;
-                    long total = drive.TotalSize;
-                    long free = drive.TotalFreeSpace;
-                    devices.Add(new StorageDeviceInfo
-                    {
-                        DriveLetter = drive.Name,
-                        TotalSizeBytes = total,
-                        FreeSizeBytes = free,
-                        UsagePercent = total > 0 ? Math.Round((double)(total - free) / total * 100.0, 1) : 0
-                    });
-                }
-                catch (Exception ex)
-                {
-                    Logger.Warning($"Sürücü okunamadı ({drive.Name}): {ex.Message}");
-                }
-            }
+                DriveLetter = d.Name,
+                TotalSizeBytes = d.TotalBytes,
+                FreeSizeBytes = d.FreeBytes,
+                UsagePercent = d.TotalBytes > 0 ? Math.Round((double)(d.TotalBytes - d.FreeBytes) / d.TotalBytes * 100.0, 1) : 0
+            }).ToList();
 
             if (OperatingSystem.IsWindows()) AttachPhysicalDisks(devices);
             return devices

@@ -16,19 +16,9 @@ public class MaintenanceService : IMaintenanceService
 
     public async Task<List<DiskOptimizationRow>> GetDiskOptimizationStatusAsync()
     {
-        var rows = new List<DiskOptimizationRow>();
-        foreach (var drive in DriveInfo.GetDrives())
-        {
-            try
-            {
-                if (drive.DriveType != DriveType.Fixed || !drive.IsReady) continue;
-                rows.Add(new DiskOptimizationRow { Drive = drive.Name.TrimEnd('\\'), TotalBytes = drive.TotalSize, FreeBytes = drive.TotalFreeSpace });
-            }
-            catch (Exception ex)
-            {
-                Logger.Warning($"Sürücü okunamadı ({drive.Name}): {ex.Message}");
-            }
-        }
+        var rows = FixedDrives.Read()
+            .Select(d => new DiskOptimizationRow { Drive = d.Name.TrimEnd('\\'), TotalBytes = d.TotalBytes, FreeBytes = d.FreeBytes })
+            .ToList();
 
         foreach (var row in rows)
         {
