@@ -15,7 +15,7 @@ public class CoreClassifierTests
         Assert.Equal(("degraded", "Health_Degraded"), DriveHealthClassifier.Classify(null, "Degraded"));
         Assert.Equal(("healthy", "Health_Healthy"), DriveHealthClassifier.Classify(null, null));
         Assert.Equal(("unknown", "Health_Unknown"), DriveHealthClassifier.Classify(null, "Lost Communication"));
-        Assert.Equal(new[] { "HDD", "SSD", "HDD", "Unknown" }, new long?[] { 2, 3, 12, null }.Select(DriveHealthClassifier.MapMediaType));
+        Assert.Equal(new[] { "HDD", "SSD", "HDD", "Unknown" }, new long?[] { 3, 4, 12, null }.Select(DriveHealthClassifier.MapMediaType));
     }
 
     [Fact]

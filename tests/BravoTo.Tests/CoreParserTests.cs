@@ -34,8 +34,8 @@ public class CoreParserTests
     public void ScheduledTaskParser_ResolvesEnglishAndTurkishHeadersAndQuotedFields()
     {
         const string en = """
-            "HostName","TaskName","Next Run Time","Status","Task Name"
-            "PC","x","12/14/2026 9:00:00 AM","Ready","\BravoTo.WeeklyMaintenance"
+            "HostName","TaskName","Next Run Time","Status","Logon Mode"
+            "PC","\BravoTo.WeeklyMaintenance","12/14/2026 9:00:00 AM","Ready","Interactive/Background"
             """;
         // Sütun sırası farklı, alanda virgül ve "" kaçışı var.
         const string tr = "\"Durum\",\"Görev Adı\",\"Sonraki Çalıştırma Zamanı\"\r\n"

@@ -3,10 +3,17 @@ using BravoTo.Services.Maintenance;
 
 namespace BravoTo.Tests;
 
+[Collection(TempFolderCollection.Name)]
 public class HeadlessMaintenanceTests
 {
+    // App.OnStartup'taki gibi: gönderilen işi hiç çalıştırmayan bir bağlamda GetResult() ile bekler.
+    private sealed class BlockedUiContext : SynchronizationContext
+    {
+        public override void Post(SendOrPostCallback d, object? state) { }
+    }
+
     [Fact]
-    public async Task HeadlessRun_DeletesOldTempFilesKeepsNewOnesAndAppendsOneAuditLine()
+    public void HeadlessRun_DeletesOldTempFilesKeepsNewOnesAndAppendsOneAuditLine()
     {
         string dir = Path.Combine(Path.GetTempPath(), "headless");
         Directory.CreateDirectory(dir);
@@ -18,7 +25,15 @@ public class HeadlessMaintenanceTests
         string log = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "BravoTo", "maintenance.log");
         int linesBefore = File.Exists(log) ? File.ReadAllLines(log).Length : 0;
 
-        string line = await new HeadlessMaintenanceService(new CleanupService()).RunHeadlessMaintenanceAsync();
+        string? line = null;
+        var ui = new Thread(() =>
+        {
+            SynchronizationContext.SetSynchronizationContext(new BlockedUiContext());
+            line = new HeadlessMaintenanceService(new CleanupService()).RunHeadlessMaintenanceAsync().GetAwaiter().GetResult();
+        }) { IsBackground = true };
+        ui.Start();
+
+        Assert.True(ui.Join(TimeSpan.FromSeconds(60)), "headless run hung on the caller's context");
 
         Assert.False(File.Exists(oldFile));
         Assert.True(File.Exists(newFile));

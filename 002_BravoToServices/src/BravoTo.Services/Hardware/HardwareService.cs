@@ -1,4 +1,6 @@
 using System.Runtime.Versioning;
+using System.Xml;
+using System.Xml.Linq;
 using Microsoft.Win32;
 using BravoTo.Core.Interfaces;
 using BravoTo.Core.Models;
@@ -36,6 +38,7 @@ public class HardwareService : IHardwareService
     public async Task<HardwareSpecs> GetHardwareSpecsAsync()
     {
         var specs = OperatingSystem.IsWindows() ? await Task.Run(ReadWindowsSpecs) : new HardwareSpecs();
+        if (OperatingSystem.IsWindows()) specs.DirectXVersion = await ReadDirectXVersionAsync() ?? specs.DirectXVersion;
         specs.Disks = await GetStorageDevicesAsync();
         return specs;
     }
@@ -112,6 +115,29 @@ public class HardwareService : IHardwareService
         specs.IsSecureBootEnabled = ReadSecureBoot();
         specs.TpmStatus = ReadTpmStatus() ?? specs.TpmStatus;
         return specs;
+    }
+
+    /// <summary>dxdiag'ın XML raporundaki DirectXVersion öğesi ("DirectX 12"); rapor alınamazsa null.</summary>
+    [SupportedOSPlatform("windows")]
+    private static async Task<string?> ReadDirectXVersionAsync()
+    {
+        string report = Path.Combine(Path.GetTempPath(), $"BravoTo-dxdiag-{Guid.NewGuid():N}.xml");
+        try
+        {
+            await ProcessRunner.RunAsync("dxdiag", new[] { "/whql:off", "/x", report });
+            if (!File.Exists(report)) return null;
+            string? version = XDocument.Load(report).Descendants("DirectXVersion").FirstOrDefault()?.Value.Trim();
+            return string.IsNullOrEmpty(version) ? null : version;
+        }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or XmlException)
+        {
+            Logger.Warning($"DirectX sürümü okunamadı: {ex.Message}");
+            return null;
+        }
+        finally
+        {
+            try { File.Delete(report); } catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { }
+        }
     }
 
     [SupportedOSPlatform("windows")]

@@ -40,9 +40,8 @@ public class MaintenanceService : IMaintenanceService
     {
         if (!OperatingSystem.IsWindows()) return false;
         var run = await ProcessRunner.RunAsync("defrag", new[] { drive, "/O", "/V" }, progress);
-        bool ok = run.Succeeded && DefragOutputParser.Analyze(run.Output).CompletionMarkerFound;
-        Logger.Info($"defrag {drive} /O: çıkış kodu {run.ExitCode}, tamamlandı: {ok}");
-        return ok;
+        Logger.Info($"defrag {drive} /O: çıkış kodu {run.ExitCode}, tamamlandı: {run.Succeeded}");
+        return run.Succeeded;
     }
 
     public async Task<ComponentStoreResult> RunComponentStoreCleanupAsync(IProgress<string>? progress = null)

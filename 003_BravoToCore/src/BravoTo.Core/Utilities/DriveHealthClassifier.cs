@@ -67,7 +67,8 @@ public static class DriveHealthClassifier
         {
             1 => "HDD",
             2 => "HDD",
-            3 => "SSD",
+            3 => "HDD",
+            4 => "SSD",
             12 => "HDD",
             _ => "Unknown"
         };

@@ -5,7 +5,7 @@ public static class ScheduledTaskParser
 {
     // schtasks /query /fo csv /v header labels, EN and TR. The parser resolves
     // columns from the header rather than by position.
-    private const string EnName = "Task Name", TrName = "Görev Adı";
+    private const string EnName = "TaskName", TrName = "Görev Adı";
     private const string EnStatus = "Status", TrStatus = "Durum";
     private const string EnNext = "Next Run Time", TrNextPrefix = "Sonraki Çalıştırma";
     public static IReadOnlyList<ScheduledTaskStatus> Parse(string? csvOutput)
