@@ -657,7 +657,8 @@ public class MainViewModel : ViewModelBase
         var matches = PaletteEngine.Search(_paletteAll, _paletteQuery, 12);
         PaletteResults.Clear();
         foreach (var m in matches) { PaletteResults.Add(m); }
-        if (PaletteResults.Count > 0 && PaletteSelectedIndex >= PaletteResults.Count)
+        // Clear() iki yönlü bağlı ListBox üzerinden -1 yazar; Enter ilk sonucu çalıştırsın.
+        if (PaletteResults.Count > 0 && (PaletteSelectedIndex < 0 || PaletteSelectedIndex >= PaletteResults.Count))
         { PaletteSelectedIndex = 0; }
         OnPropertyChanged(nameof(PaletteResults));
     }
@@ -1247,6 +1248,7 @@ public class MainViewModel : ViewModelBase
 
     private void RebuildDayNames()
     {
+        int day = SchedDayIndex; // yeni listede ComboBox seçimi kaybedip -1 yazar; seçilen gün geri konur
         // Monday-first short day keys.
         DayNames = new[]
         {
@@ -1254,6 +1256,8 @@ public class MainViewModel : ViewModelBase
             L("Maint_Day_Fri"), L("Maint_Day_Sat"), L("Maint_Day_Sun")
         };
         OnPropertyChanged(nameof(DayNames));
+        _schedDayIndex = day;
+        OnPropertyChanged(nameof(SchedDayIndex));
     }
 
     private async Task RefreshScheduledMaintenanceAsync()
