@@ -446,10 +446,19 @@ public class MainViewModel : ViewModelBase
         {
             if (SetProperty(ref _startWithWindows, value))
             {
-                _settingsService.StartWithWindows = value;
-                _settingsService.Save();
-                _ = _autoStartService.SetEnabledAsync(value);
-                LogNotification(value ? L("Act_AutoStartOnTitle") : L("Act_AutoStartOffTitle"), value ? L("Act_AutoStartOnMsg") : L("Act_AutoStartOffMsg"));
+                RunCommandTask(async () =>
+                {
+                    // Kayıt yazılamadıysa ayarı kaydetme, başarı bildirme; anahtarı geri al
+                    if (!await _autoStartService.SetEnabledAsync(value))
+                    {
+                        _startWithWindows = !value;
+                        OnPropertyChanged(nameof(StartWithWindows));
+                        return;
+                    }
+                    _settingsService.StartWithWindows = value;
+                    _settingsService.Save();
+                    LogNotification(value ? L("Act_AutoStartOnTitle") : L("Act_AutoStartOffTitle"), value ? L("Act_AutoStartOnMsg") : L("Act_AutoStartOffMsg"));
+                }, "StartWithWindows");
             }
         }
     }
@@ -939,7 +948,7 @@ public class MainViewModel : ViewModelBase
     {
         if (source.Count == 0) return null;
         // Sadece yeni değer geldiyse yeniden üret (gereksiz UI binding gürültüsünü azalt)
-        if (current.Count == source.Count && current[^1] == source[^1]) return null;
+        if (current.SequenceEqual(source)) return null;
         return new List<double>(source);
     }
 
@@ -1027,6 +1036,7 @@ public class MainViewModel : ViewModelBase
 
     public async Task RunWhyIsMyPcSlowAsync()
     {
+        if (IsScanning) return;
         IsScanning = true;
         ScanStatusText = L("Scan_StatusSlowdown");
         try
@@ -1648,6 +1658,7 @@ public class MainViewModel : ViewModelBase
             ActionMessage = string.Format(L("Mail_Fail"), L(result.Error ?? "?"));
             LogNotification(L("Mail_Title"), ActionMessage, IssueSeverity.Critical);
         }
+        ScanStatusText = ActionMessage;
         OnMonitorAlertForTray?.Invoke(L("Mail_Title"), ActionMessage, !result.Success);
     }
 

@@ -16,6 +16,8 @@ namespace BravoTo.App.Views
             InitializeComponent();
             DataContext = viewModel;
             viewModel.PropertyChanged += OnViewModelPropertyChanged;
+            // Tekil view model kapanan pencereyi tutmasın (tepsiden her açılışta yeni pencere oluşur)
+            Closed += (_, _) => viewModel.PropertyChanged -= OnViewModelPropertyChanged;
         }
 
         private void OnViewModelPropertyChanged(object? sender, PropertyChangedEventArgs e)
