@@ -122,10 +122,12 @@ public class CleanupService : ICleanupService
     {
         long size = 0;
         int count = 0;
+        var cutoff = DateTime.Now.AddHours(-MinimumFileAgeHours); // temizliğin silmediği yeni dosyalar sayılmaz
         foreach (var file in EnumerateFilesWithoutReparsePoints(path, searchPattern))
         {
             try
             {
+                if (file.LastWriteTime > cutoff) continue;
                 size += file.Length;
                 count++;
             }

@@ -158,7 +158,7 @@ public class DeepDiagnosticsService : IDeepDiagnosticsService
                 "*[System[(Level=1 or Level=2) and TimeCreated[timediff(@SystemTime) <= 86400000]]]")
             { ReverseDirection = true };
             using var reader = new EventLogReader(query);
-            for (EventRecord? record = reader.ReadEvent(); record != null && rows.Count < MaxEventRowsPerLog; record = reader.ReadEvent())
+            for (EventRecord? record = reader.ReadEvent(); record != null; record = rows.Count < MaxEventRowsPerLog ? reader.ReadEvent() : null)
             {
                 using (record)
                 {

@@ -258,9 +258,11 @@ public class DiagnosticsService : IDiagnosticsService
             };
 
             // Get top 5 RAM-heavy processes
+            Process[] processes = Array.Empty<Process>();
             try
             {
-                var topProcesses = Process.GetProcesses()
+                processes = Process.GetProcesses();
+                var topProcesses = processes
                     .Where(p =>
                     {
                         try
@@ -283,10 +285,10 @@ public class DiagnosticsService : IDiagnosticsService
                         result.TopMemoryApps.Add($"{p.ProcessName} – {SystemMetrics.FormatBytes(p.WorkingSet64)}");
                     }
                     catch { }
-                    finally { p.Dispose(); }
                 }
             }
             catch { }
+            finally { foreach (var p in processes) p.Dispose(); }
 
             // Logic determination
             if (result.ActiveStartupAppsCount > 8)

@@ -26,15 +26,15 @@ public class ProcessService : IProcessService
                     try
                     {
                         bool isProtected = ProtectedProcesses.Contains(p.ProcessName);
-                        string path = string.Empty;
-                        try { path = p.MainModule?.FileName ?? string.Empty; } catch { }
+                        string path = string.Empty, publisher = string.Empty;
+                        try { path = p.MainModule?.FileName ?? string.Empty; publisher = FileVersionInfo.GetVersionInfo(path).CompanyName ?? string.Empty; } catch { }
 
                         results.Add(new ProcessItem
                         {
                             Id = p.Id,
                             Name = p.ProcessName,
                             WorkingSetBytes = p.WorkingSet64,
-                            Publisher = isProtected ? "Microsoft Corporation" : (System.IO.Path.GetFileNameWithoutExtension(path) ?? "Process"),
+                            Publisher = isProtected ? "Microsoft Corporation" : (publisher.Length > 0 ? publisher : "Process"),
                             ExecutablePath = path,
                             IsSystemProcess = isProtected,
                             CpuPercent = 0.5
@@ -59,7 +59,7 @@ public class ProcessService : IProcessService
         {
             try
             {
-                var process = Process.GetProcessById(processId);
+                using var process = Process.GetProcessById(processId);
                 if (ProtectedProcesses.Contains(process.ProcessName))
                 {
                     Logger.Warning($"Sonlandırma engellendi: '{process.ProcessName}' kritik bir Windows sistem bileşenidir.");

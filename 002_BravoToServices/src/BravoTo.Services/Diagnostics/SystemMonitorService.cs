@@ -23,6 +23,7 @@ public class SystemMonitorService : ISystemMonitorService
     private readonly List<double> _cpuTempHistory = [];
     private readonly List<double> _gpuTempHistory = [];
     private readonly object _historyLock = new();
+    private readonly object _collectLock = new(); // CPU/ağ fark alanları tek seferde bir ölçümle güncellenir
     private const int MaxHistoryPoints = 30;
 
     public IReadOnlyList<double> CpuHistory
@@ -56,7 +57,7 @@ public class SystemMonitorService : ISystemMonitorService
 
     public async Task<SystemMetrics> GetCurrentMetricsAsync()
     {
-        return await Task.Run(CollectMetrics);
+        return await Task.Run(() => { lock (_collectLock) return CollectMetrics(); });
     }
 
     public void StartMonitoring(Action<SystemMetrics> onMetricsUpdated, int intervalMs = 1500)
@@ -65,14 +66,18 @@ public class SystemMonitorService : ISystemMonitorService
 
         _cts = new CancellationTokenSource();
         var token = _cts.Token;
+        var previous = _monitorTask;
 
         _monitorTask = Task.Run(async () =>
         {
+            // Önceki döngü yarıdaki turunu bitirmeden yenisi başlamaz
+            if (previous != null) await previous.ConfigureAwait(ConfigureAwaitOptions.SuppressThrowing);
             while (!token.IsCancellationRequested)
             {
                 try
                 {
-                    var metrics = CollectMetrics();
+                    SystemMetrics metrics;
+                    lock (_collectLock) metrics = CollectMetrics();
 
                     lock (_historyLock)
                     {

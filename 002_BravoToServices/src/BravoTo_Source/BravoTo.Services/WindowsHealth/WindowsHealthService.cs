@@ -159,7 +159,7 @@ namespace BravoTo.Services.WindowsHealth
                         WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden
                     };
                     using var p = System.Diagnostics.Process.Start(startInfo);
-                    p?.WaitForExit(30000);
+                    p?.WaitForExit(); // geri yükleme noktası çoğu zaman 30 sn'den uzun sürer
                     return p?.ExitCode == 0;
                 }
                 catch (Exception ex)
