@@ -57,7 +57,8 @@ public static class Logger
                     _logFileDate = today;
                     LogFilePath = LogPath.GetDailyLogPath(LogDir, DateTime.Now);
                 }
-                File.AppendAllText(LogFilePath, line + Environment.NewLine);
+                // Disk dolduysa vs.: satır yine de son satırlara ve dinleyicilere gider.
+                try { File.AppendAllText(LogFilePath, line + Environment.NewLine); } catch { }
             }
 
             RecentBuffer.Add(line);
@@ -65,7 +66,7 @@ public static class Logger
         }
         catch
         {
-            // Disk dolduysa vs., programın çakılmasına izin verilmemeli.
+            // Dinleyici hata verirse programın çakılmasına izin verilmemeli.
         }
     }
 }

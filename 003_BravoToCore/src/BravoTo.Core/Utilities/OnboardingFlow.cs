@@ -17,7 +17,7 @@ public sealed class OnboardingFlow
     private int _index;
     public int Index => _index;
     public bool IsComplete => _index >= StepCount;
-    public bool CanGoNext => _index >= 0 && _index < StepCount;
+    public bool CanGoNext => _index >= 0 && _index < StepCount - 1;
     public bool CanGoBack => _index > 0;
     public bool CanFinish => _index == StepCount - 1;
 

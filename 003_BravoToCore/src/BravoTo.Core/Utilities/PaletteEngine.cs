@@ -48,7 +48,7 @@ public static class PaletteEngine
         {
             return c.Contains(q, StringComparison.OrdinalIgnoreCase) ? 30 : 0;
         }
-        if (t == q) { return 100; }
+        if (string.Equals(t, q, StringComparison.OrdinalIgnoreCase)) { return 100; }
         if (t.StartsWith(q, StringComparison.OrdinalIgnoreCase)) { return 90; }
         if (t.Split(' ', StringSplitOptions.RemoveEmptyEntries)
             .Any(w => w.StartsWith(q, StringComparison.OrdinalIgnoreCase)))
