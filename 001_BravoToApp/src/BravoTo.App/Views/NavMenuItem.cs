@@ -17,11 +17,11 @@ namespace BravoTo.App.Views
 
         public static readonly DependencyProperty GlyphDataProperty = DependencyProperty.Register(
             nameof(GlyphData), typeof(Geometry), typeof(NavMenuItem),
-            new PropertyMetadata((PropertyChangedCallback?)null));
+            new PropertyMetadata(null));
 
         public static readonly DependencyProperty LabelProperty = DependencyProperty.Register(
             nameof(Label), typeof(string), typeof(NavMenuItem),
-            new PropertyMetadata((PropertyChangedCallback?)null));
+            new PropertyMetadata(null));
 
         public static readonly DependencyProperty IsActiveProperty = DependencyProperty.Register(
             nameof(IsActive), typeof(bool), typeof(NavMenuItem),

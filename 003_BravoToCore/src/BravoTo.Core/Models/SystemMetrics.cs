@@ -24,7 +24,7 @@ public class SystemMetrics
     {
         string[] suf = { "B", "KB", "MB", "GB", "TB" };
         int i = 0;
-        decimal dValue = (decimal)bytes;
+        decimal dValue = bytes;
         while (Math.Round(dValue / 1024) >= 1)
         {
             dValue /= 1024;
