@@ -1290,8 +1290,7 @@ public class MainViewModel : ViewModelBase
                 ScheduledTaskState.Queued => "DD_TaskState_Queued",
                 _ => "DD_TaskState_Unknown"
             };
-            string nextRun = status.NextRunTime == "N/A" ? "N/A" : status.NextRunTime;
-            SchedStatusText = string.Format(L("Maint_SchedRegistered"), nextRun, L(stateKey));
+            SchedStatusText = string.Format(L("Maint_SchedRegistered"), status.NextRunTime, L(stateKey));
         }
         catch (Exception ex)
         {
