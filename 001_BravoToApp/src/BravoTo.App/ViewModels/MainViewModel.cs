@@ -532,7 +532,7 @@ public class MainViewModel : ViewModelBase
     public int OnboardingIndex => _onboarding.Index;
     public bool OnboardingCanBack => _onboarding.CanGoBack;
     public bool OnboardingCanFinish => _onboarding.CanFinish;
-    public int OnboardingStepCount => 4;
+    public int OnboardingStepCount => OnboardingFlow.StepCount;
     public string OnboardingTitle { get => _onboardingTitle; set => SetProperty(ref _onboardingTitle, value); }
     public string OnboardingBody { get => _onboardingBody; set => SetProperty(ref _onboardingBody, value); }
     public string OnboardingProgress { get => _onboardingProgress; set => SetProperty(ref _onboardingProgress, value); }
@@ -1756,7 +1756,7 @@ public class MainViewModel : ViewModelBase
         int idx = Math.Clamp(_onboarding.Index, 0, 3);
         OnboardingTitle = L(OnboardingFlow.StepTitleKey(idx));
         OnboardingBody = L(OnboardingFlow.StepBodyKey(idx));
-        OnboardingProgress = $"{(idx + 1)} / {4}";
+        OnboardingProgress = $"{idx + 1} / {OnboardingFlow.StepCount}";
         OnPropertyChanged(nameof(OnboardingIndex));
         OnPropertyChanged(nameof(OnboardingCanBack));
         OnPropertyChanged(nameof(OnboardingCanFinish));

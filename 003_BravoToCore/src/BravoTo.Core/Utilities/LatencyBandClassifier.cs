@@ -10,10 +10,11 @@ public static class LatencyBandClassifier
 {
     public const double GoodMaxMs = 50;
     public const double FairMaxMs = 150;
+    public const double LostMinLossPercent = 50;
 
     public static string Classify(double? avgMs, double lossPercent)
     {
-        if (avgMs is null || lossPercent >= GoodMaxMs)
+        if (avgMs is null || lossPercent >= LostMinLossPercent)
         {
             return "lost";
         }
